@@ -376,8 +376,8 @@ namespace Zenlefen.Patcher.Data
             bool isRunnable = ((type & VERSIONTYPE.RUNNABLE) != 0);
             bool isImported = ((type & VERSIONTYPE.IMPORTED) != 0);
             bool isEffectiveNow = ((type & VERSIONTYPE.EFFECTIVE_NOW) != 0);
-            // Despite the name, set when NON_TEST_ENABLED is requested; it drops versions below
-            // PATCHER_TEST enable mode.
+            // Set when NON_TEST_ENABLED is requested; it drops versions not enabled for all
+            // clients (disabled or test clients only).
             bool isTestEnabled = ((type & VERSIONTYPE.NON_TEST_ENABLED) != 0);
             for (int idx = start; idx != stop; idx += step)
             {
@@ -408,7 +408,7 @@ namespace Zenlefen.Patcher.Data
                         continue; // showed up in query but it has an effective date that is in the future
                 if (isEffectiveNow && (v.IsObsolete)) // obsolete == pretends it is too new, but really it is too old. Same as effective date test.
                     continue;
-                if (isTestEnabled && v.EnableMode < VersionInfo.ENABLED_MODE.PATCHER_TEST)
+                if (isTestEnabled && v.EnableMode < VersionInfo.ENABLE_MODE.ALL_CLIENTS)
                     continue;
                 return v;
             }
