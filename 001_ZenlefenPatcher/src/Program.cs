@@ -6,7 +6,6 @@ using System.Threading;
 using System.ServiceProcess;
 using System.IO;
 using Zenlefen.Utilities;
-using Zenlefen.Logger;
 
 namespace Zenlefen.Patcher
 {

@@ -73,6 +73,83 @@ namespace Zenlefen.Utilities
         }
 
         /// <summary>
+        /// Creates the directory, emptied of everything it held if it already exists.
+        /// </summary>
+        public static void CreateDirectoryClean(string dir)
+        {
+            if (Directory.Exists(dir))
+                DeleteDirectoryTree(dir);
+            Directory.CreateDirectory(dir);
+        }
+
+        /// <summary>
+        /// Copies only the files directly in src, overwriting; throws when src is missing.
+        /// </summary>
+        public static void CopyTopLevelFilesOnly(string src, string dst)
+        {
+            foreach (string file in Directory.GetFiles(src))
+                File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), true);
+        }
+
+        /// <summary>
+        /// Copies the whole tree of src into dst, overwriting; other files in dst are left alone.
+        /// Throws on the first failure.
+        /// </summary>
+        public static void RecursiveDirCopyNotClean(string src, string dst)
+        {
+            RecursiveDirCopy(src, dst, false);
+        }
+
+        /// <summary>
+        /// Like RecursiveDirCopyNotClean, but goes on past a file or folder that fails.
+        /// </summary>
+        public static void RecursiveDirCopyNoFail(string src, string dst)
+        {
+            RecursiveDirCopy(src, dst, true);
+        }
+
+        static void RecursiveDirCopy(string src, string dst, bool noFail)
+        {
+            Directory.CreateDirectory(dst);
+            foreach (string file in Directory.GetFiles(src))
+            {
+                try
+                {
+                    string target = Path.Combine(dst, Path.GetFileName(file));
+                    DeleteFileIgnoreRO(target);
+                    File.Copy(file, target);
+                }
+                catch
+                {
+                    if (!noFail)
+                        throw;
+                }
+            }
+            foreach (string dir in Directory.GetDirectories(src))
+            {
+                try
+                {
+                    RecursiveDirCopy(dir, Path.Combine(dst, Path.GetFileName(dir)), noFail);
+                }
+                catch
+                {
+                    if (!noFail)
+                        throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the directory with everything in it, read-only files included.
+        /// </summary>
+        public static void DeleteDirectoryTree(string dir)
+        {
+            foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                File.SetAttributes(file, FileAttributes.Normal);
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
         /// Reads the decimal fields of a packed version number: major * 10^12 + minor * 10^9 +
         /// build * 10^5 + revision, so 1000247800001 is 1.0.2478.1.
         /// </summary>
