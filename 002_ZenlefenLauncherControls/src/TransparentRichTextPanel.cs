@@ -549,9 +549,10 @@ namespace Zenlefen.Launcher.Controls
                     if (_UseBullets)
                     {
                         // Drawing is skipped outside the clip, but x and y still advance, so
-                        // layout matches a full repaint.
+                        // layout matches a full repaint. The whole-line link under the mouse
+                        // gets the mouse-over bullet.
                         if (e.ClipRectangle.Contains(x + 3, y))
-                            e.Graphics.DrawImage(_BulletBitmapMouseOver, x, y + 3);
+                            e.Graphics.DrawImage(mousedoverline ? _BulletBitmapMouseOver : _BulletBitmap, x, y + 3);
                         x += bulletAdvance;
                     }
                     // Characters from '<' through '>' are dropped before measuring, so "<b>Hi</b>"
