@@ -58,14 +58,14 @@ public class PatcherTests : IDisposable
         return (sbyte)p.ExitCode; // Unix gives -1 as 255
     }
 
-    void WaitForOutput(string line)
+    void WaitForOutput(string line, int times = 1)
     {
         for (int i = 0; i < 100; i++)
         {
-            lock (Output) if (Output.Contains(line)) return;
+            lock (Output) if (Output.Count(l => l == line) >= times) return;
             Thread.Sleep(100);
         }
-        Assert.Contains(line, Output);
+        Assert.Equal(times, Output.Count(l => l == line));
     }
 
     void StartStandIn(string args, string readyLine)
@@ -181,7 +181,8 @@ public class PatcherTests : IDisposable
         Assert.Contains("Cannot connect to ZenleFen windows service", Log);
 
         StartStandIn("service", "Patcher service stand-in at ipc://HiPatchService/PatcherAPI");
-        Assert.Equal(0, RunPatcher("bumpservice"));
-        WaitForOutput("CheckForUpdatesNow(-1)");
+        Assert.Equal(0, RunPatcher("bumpservice", "bumpservice"));
+        WaitForOutput("CheckForUpdatesNow(-1)", 2);
+        Assert.DoesNotContain("Bump Service Failed", Log);
     }
 }

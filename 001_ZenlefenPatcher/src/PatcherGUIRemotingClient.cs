@@ -19,7 +19,8 @@ namespace Zenlefen.Patcher
 			}
 		}
 
-		IpcClientChannel Channel;
+		// one client channel a process: a second registration throws
+		static IpcClientChannel Channel;
 
 		public IPatcherServiceAPI API { get; private set; }
 
@@ -29,8 +30,11 @@ namespace Zenlefen.Patcher
 		public static PatcherGUIRemotingClient Connect()
 		{
 			PatcherGUIRemotingClient client = new PatcherGUIRemotingClient();
-			client.Channel = new IpcClientChannel();
-			ChannelServices.RegisterChannel(client.Channel, false);
+			if (Channel == null)
+			{
+				Channel = new IpcClientChannel();
+				ChannelServices.RegisterChannel(Channel, false);
+			}
 			try
 			{
 				client.API = (IPatcherServiceAPI)Activator.GetObject(typeof(IPatcherServiceAPI), API_URL);
