@@ -110,6 +110,7 @@ public class DataLibraryTests
         Assert.True(d.MeetsRule("1.3 beta"));
         Assert.False(d.MeetsRule("1.2.8"));
         Assert.False(d.MeetsRule(null));
+        Assert.True(new DriverEnforce { Version = "9" }.MeetsRule("10"));
         Assert.Contains("Your version is not at least v 1.2.9.", d.ErrorString);
 
         d.Version = "1.2";
@@ -308,6 +309,7 @@ public class DataLibraryTests
         Assert.EndsWith(",3", d.ToString());
         d = new HPREPLY_DISPATCH { Action = HPREPLY_DISPATCH.ACTION.UPDATE_PRODUCT, UpdatedProduct = new Product { ProductID = 3, Name = "Game" } };
         Assert.Equal("Dispatch: UPDATE_PRODUCT; 3 - Game", d.ToString());
+        Assert.Equal("VERSION_CHECK META", new HPPJ_VERSION_CHECK().ToString());
     }
 
     [Fact]
@@ -323,6 +325,9 @@ public class DataLibraryTests
         Bitmap back = new Bitmap(copy.Icon);
         Assert.Equal(new Size(4, 3), back.Size);
         Assert.Equal(Color.Red.ToArgb(), back.GetPixel(1, 1).ToArgb());
+        using (Bitmap bmp = new Bitmap(2, 2))
+            copy.Icon = bmp;
+        Assert.Equal(new Size(2, 2), copy.Icon.Size);
 
         ulong h = Game.Hash(new[] { g });
         Assert.Equal(h, Game.Hash(new[] { new Game { ID = g.ID, Name = "Game", IconBytes = (byte[])g.IconBytes.Clone() } }));
@@ -375,6 +380,8 @@ public class DataLibraryTests
         Assert.Contains("\"UsedIP\":\"10.1.2.3\"", json);
         Assert.Equal(IPAddress.Parse("10.1.2.3"), JsonConvert.DeserializeObject<InstallKey>(json, new IPAddressConverter()).UsedIP);
         Assert.Throws<FormatException>(() => JsonConvert.DeserializeObject<IPAddress>("\"nope\"", new IPAddressConverter()));
+        json = JsonConvert.SerializeObject(new InstallKey(), new IPAddressConverter());
+        Assert.Null(JsonConvert.DeserializeObject<InstallKey>(json, new IPAddressConverter()).UsedIP);
     }
 
     [Fact]

@@ -106,9 +106,9 @@ namespace Zenlefen.Patcher.Data
             }
             else
             {
-                // Dotted versions compare field by field, numerically where both sides parse as
-                // int, otherwise by string compare of that field.
-                if (actualVersion.Contains("."))
+                // Dotted versions and plain numbers compare field by field, numerically where both
+                // sides parse as int, otherwise by string compare of that field.
+                if (actualVersion.Contains(".") || actualVersion.All(char.IsDigit))
                 {
                     // looks like a numeric version, record everything to the left of any space
                     string v1 = actualVersion;

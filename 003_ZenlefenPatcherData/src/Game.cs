@@ -37,10 +37,13 @@ namespace Zenlefen.Patcher.Data
                 }
                 return _Icon;
             }
-            // Only IconBytes is updated; a previously loaded _Icon stays cached and the getter
-            // keeps returning it. A null value throws.
+            // A previously loaded _Icon is released, which frees its temp file, and the getter
+            // loads the new icon. A null value throws.
             set
             {
+                if (_Icon != null)
+                    _Icon.Dispose();
+                _Icon = null;
                 string fn = Path.GetTempPath() + "/" + ID.ToString() + CON_TEMP_FILE;
                 value.Save(fn, System.Drawing.Imaging.ImageFormat.Png);
                 IconBytes = Zenlefen.Utilities.ZenlefenUtils.ReadFileBytes(fn);

@@ -111,7 +111,7 @@ namespace Zenlefen.Patcher.Data
 
         public override string ToString()
         {
-            return "VERSION_CHECK " + this.ProductToCheck.ProductID.ToString();
+            return "VERSION_CHECK " + (this.IsMetaCheckOny ? "META" : this.ProductToCheck.ProductID.ToString());
         }
     }
 
@@ -232,7 +232,7 @@ namespace Zenlefen.Patcher.Data
 
         public override string ToString()
         {
-            return "PING";
+            return "FLUSH_CACHE";
         }
     }
 

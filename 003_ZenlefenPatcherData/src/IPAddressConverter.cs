@@ -23,6 +23,8 @@ namespace Zenlefen.Patcher.Data
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             JToken addr = JToken.Load(reader);
+            if (addr.Type == JTokenType.Null)
+                return null;
 
             // IPAddress.Parse throws FormatException on text that is not an address.
             return IPAddress.Parse(addr.Value<string>());

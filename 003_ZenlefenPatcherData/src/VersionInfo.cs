@@ -496,7 +496,9 @@ namespace Zenlefen.Patcher.Data
                     entries.Add(toAdd);
                 }
                 catch
-                { }    // ignore
+                {
+                    toReturn.Add(me.Filename);    // cannot be inspected, so it needs repair
+                }
             }
 
             // Second pass
