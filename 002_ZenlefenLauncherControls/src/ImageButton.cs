@@ -276,13 +276,17 @@ namespace Zenlefen.Launcher.Controls
                 // Shrinks the font by 1 pt until the caption width divided by Width falls below
                 // 1.2 for controls taller than 40 px, otherwise 0.95. Example: Width 100 and
                 // Height 30 shrink until the caption is under 95 px. This runs only after a
-                // Caption change, not on resize.
+                // Caption change, not on resize. It stops at 1 pt, however wide the caption.
                 float widthRatio = (this.Height > 40) ? 1.2f : 0.95f;
+                Font shrunk = null;
                 while (true)
                 {
                     SizeF sz = pevent.Graphics.MeasureString(_Caption, this.Font);
-                    if ((sz.Width / (float)this.Width) < widthRatio) break;
+                    if ((sz.Width / (float)this.Width) < widthRatio || this.Font.Size <= 1.0f) break;
                     this.Font = new Font(this.Font.FontFamily, this.Font.Size - 1.0f, this.Font.Style);
+                    if (shrunk != null)
+                        shrunk.Dispose();
+                    shrunk = this.Font;
                 }
             }
 
@@ -294,6 +298,7 @@ namespace Zenlefen.Launcher.Controls
             pevent.Graphics.DrawString(_Caption, this.Font, Brushes.Black, rr2, sf);
             pevent.Graphics.DrawString(_Caption, this.Font, br2, rr, sf);
             br2.Dispose();
+            sf.Dispose();
             pevent.Dispose();
         }
     }

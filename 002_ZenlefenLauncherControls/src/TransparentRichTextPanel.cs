@@ -524,6 +524,7 @@ namespace Zenlefen.Launcher.Controls
             if (_Lines == null || _Lines.Length == 0) return;
             Brush b = new SolidBrush(this.ForeColor);
             Brush bMouseOver = new SolidBrush(_HyperlinkMouseoverColor);
+            Brush bLink = new SolidBrush(Color.FromArgb(194, 140, 34));
             Font Underline = new Font(this.Font, FontStyle.Underline);
             Font Bold = new Font(this.Font, FontStyle.Bold);
             int y = this.Margin.Top;
@@ -573,7 +574,7 @@ namespace Zenlefen.Launcher.Controls
                         SizeF tsz = e.Graphics.MeasureString(measureStr, this.Font);
 
                         int rightEdge = this.Width - 2
-                            - this.Margin.Left;
+                            - this.Margin.Right;
 
                         rightJustifyPos = rightEdge - (int)tsz.Width;
 
@@ -667,7 +668,7 @@ namespace Zenlefen.Launcher.Controls
                                 // Precedence is inline link, then bold, then highlighted line,
                                 // then normal. Inline links use a fixed underline colour rather
                                 // than ForeColor.
-                                if (hyperlink) e.Graphics.DrawString(section, Underline, new SolidBrush(Color.FromArgb(194, 140, 34)), x, y);
+                                if (hyperlink) e.Graphics.DrawString(section, Underline, bLink, x, y);
                                 else if (bold) e.Graphics.DrawString(section, Bold, b, x, y);
                                 else if (mousedoverline) e.Graphics.DrawString(section, this.Font, bMouseOver, x, y);
                                 else e.Graphics.DrawString(section, this.Font, b, x, y);
@@ -761,7 +762,10 @@ namespace Zenlefen.Launcher.Controls
                 try
                 {
                     Underline.Dispose();
+                    Bold.Dispose();
                     b.Dispose();
+                    bMouseOver.Dispose();
+                    bLink.Dispose();
                 }
                 catch
                 {
@@ -803,6 +807,7 @@ namespace Zenlefen.Launcher.Controls
                         }
                     }
                 }
+                tempGraphics.Dispose();
             }
             bmp.Dispose();
 
