@@ -141,6 +141,11 @@ public class PatcherTests : IDisposable
         Assert.Equal("100", File.ReadAllText(Path.Combine(temp, "HRUPPROG.TXT")));
         Assert.True(File.Exists(Path.Combine(temp, "HRUPPROG.EXIT")));
         Assert.Equal("Running", ServiceState);
+
+        // every copy fails: the backup is put back and the run fails
+        Assert.Equal(-1, RunPatcher("updatepatcher=" + src + "-missing|" + dest + "|" + temp));
+        Assert.Equal("src ZenlefenLauncher.exe", File.ReadAllText(Path.Combine(dest, "ZenlefenLauncher.exe")));
+        Assert.Equal("Running", ServiceState);
     }
 
     [Fact]

@@ -208,6 +208,7 @@ namespace Zenlefen.Patcher
 			if (processes != null && processes.Length >= 1)
 			{
 				Program.Log("Cannot update EXE still running " + PatcherConstants.LAUNCHER_EXE);
+				Program.KillUpdateProgressWindow(tempDir);
 				throw new Exception("Did not successfully update the patcher");
 			}
 
@@ -215,6 +216,7 @@ namespace Zenlefen.Patcher
 			if (processes != null && processes.Length >= 1)
 			{
 				Program.Log("Cannot update EXE still running " + PatcherConstants.STEAM_LAUNCHER_EXE);
+				Program.KillUpdateProgressWindow(tempDir);
 				throw new Exception("Did not successfully update the patcher");
 			}
 
@@ -222,6 +224,7 @@ namespace Zenlefen.Patcher
 			if (processes != null && processes.Length >= 1)
 			{
 				Program.Log("Cannot update EXE still running " + PatcherConstants.DIAG_EXE);
+				Program.KillUpdateProgressWindow(tempDir);
 				throw new Exception("Did not successfully update the patcher");
 			}
 
@@ -229,6 +232,7 @@ namespace Zenlefen.Patcher
 			if (processes != null && processes.Length >= 1)
 			{
 				Program.Log("Cannot update EXE still running " + PatcherConstants.TRAY_EXE);
+				Program.KillUpdateProgressWindow(tempDir);
 				throw new Exception("Did not successfully update the patcher");
 			}
 
@@ -246,6 +250,7 @@ namespace Zenlefen.Patcher
 			if (processes != null && processes.Length >= 1)
 			{
 				Program.Log("Cannot update EXE still running HiPatchService.exe");
+				Program.KillUpdateProgressWindow(tempDir);
 				throw new Exception("Did not successfully update the patcher");
 			}
 
@@ -386,6 +391,12 @@ namespace Zenlefen.Patcher
 				throw new Exception("Failed to restart service for update");
 			}
 
+			if (copied == false)
+			{
+				Program.KillUpdateProgressWindow(tempDir);
+				throw new Exception("Did not successfully update the patcher");
+			}
+
 			Log("Patcher self-update is complete!");
 			Program.SetUpdateProgress(tempDir, 100);
 
@@ -410,10 +421,18 @@ namespace Zenlefen.Patcher
 
 			ServiceController service = null;
 			service = new ServiceController("HiPatchService");
-			service.Start();
-			// WaitForStatus throws a timeout exception rather than returning, so a false result
-			// needs a status other than Running without a timeout.
-			service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+			try
+			{
+				service.Start();
+				// WaitForStatus throws a timeout exception rather than returning, so a false result
+				// needs a status other than Running without a timeout.
+				service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+			}
+			catch
+			{
+				service.Close();
+				throw;
+			}
 			ServiceControllerStatus Status = service.Status;
 			Log("Service status = " + Status.ToString());
 			service.Close();
@@ -422,11 +441,11 @@ namespace Zenlefen.Patcher
 
 		private static bool StopService()
 		{
+			ServiceController service = null;
 			try
 			{
 				Log("Stop service");
 
-				ServiceController service = null;
 				service = new ServiceController("HiPatchService");
 				// A service that is already stopped counts as success, so repeated stop attempts
 				// are harmless.
@@ -446,6 +465,8 @@ namespace Zenlefen.Patcher
 			}
 			catch
 			{
+				if (service != null)
+					service.Close();
 				return false;
 			}
 		}
@@ -516,6 +537,7 @@ namespace Zenlefen.Patcher
 					Log("Attempting to connect to ZenleFen Update Service");
 					patcherAPI = PatcherGUIRemotingClient.Connect();
 					patcherAPI.API.CheckForUpdatesNow(-1);
+					patcherAPI.Dispose();
 				}
 				catch (ThreadAbortException)
 				{
