@@ -41,7 +41,7 @@ namespace Zenlefen.Patcher.Data
             // loads the new icon. A null value throws.
             set
             {
-                if (_Icon != null)
+                if (_Icon != null && _Icon != value)
                     _Icon.Dispose();
                 _Icon = null;
                 string fn = Path.GetTempPath() + "/" + ID.ToString() + CON_TEMP_FILE;
