@@ -29,8 +29,7 @@ namespace Zenlefen.Patcher.Data
         /// </summary>
         public override string ToString()
         {
-            System.Text.StringBuilder b;
-            b = new System.Text.StringBuilder();
+            System.Text.StringBuilder b = new System.Text.StringBuilder();
             b.Append(Code);
             b.Append(SEPARATOR);
             b.Append(Name);
@@ -64,8 +63,7 @@ namespace Zenlefen.Patcher.Data
                         relation = "Your version is the known bad number v";
                     }
                 }
-                string s = string.Format("The system has found a potential version problem with {0}.\r\n{1} {2}.\r\nPlease see the following URL for updated versions {3}", Name, relation, Version, URL);
-                return s;
+                return string.Format("The system has found a potential version problem with {0}.\r\n{1} {2}.\r\nPlease see the following URL for updated versions {3}", Name, relation, Version, URL);
             }
         }
 
@@ -75,10 +73,8 @@ namespace Zenlefen.Patcher.Data
         /// </summary>
         public static DriverEnforce Parse(string s)
         {
-            string[] arr;
-            arr = s.Split(SEPARATOR[0]);
-            DriverEnforce rv;
-            rv = new DriverEnforce();
+            string[] arr = s.Split(SEPARATOR[0]);
+            DriverEnforce rv = new DriverEnforce();
             rv.Code = arr[0];
             rv.Name = arr[1];
             rv.Type = (TYPE)Enum.Parse(typeof(DriverEnforce.TYPE), arr[2]);

@@ -91,10 +91,9 @@ namespace Zenlefen.Patcher.Data
             {
                 unchecked
                 {
-                    int i = 1;
                     // (hash | 1) keeps the multiplier odd so earlier state isn't lost to a zero
                     // factor; for ID 5, (5 << 1) - 1 = 9.
-                    hash = (hash | 1) * (ulong)((g.ID << i) - 1);
+                    hash = (hash | 1) * (ulong)((g.ID << 1) - 1);
 
                     ulong gameNameHash = 1;
                     for (int j = 0; j < g.Name.Length; j++)

@@ -30,8 +30,8 @@ namespace Zenlefen.Patcher.Data
             if (lookAtUninstall && this.UninstallTime.HasValue)
                 return true;
 
-            // reached end of step 9, must have made it
-            if ((this.CompletedStep ?? 0) >= 9 )
+            // pressed play, must have made it
+            if ((this.CompletedStep ?? 0) >= (int)NEWUSER_STEP.PLAY_PRESSED)
                 return false;
 
             TimeSpan ts = DateTime.Now.ToUniversalTime() - this.LastPing;
@@ -42,7 +42,7 @@ namespace Zenlefen.Patcher.Data
             if (ts.TotalHours < 6)
                 return false;
 
-            if (this.CompletedStep == null || this.CompletedStep <= 5)
+            if (this.CompletedStep == null || this.CompletedStep <= (int)NEWUSER_STEP.GAME_FINISH_DOWNLOAD)
                 return true;
 
             return false;

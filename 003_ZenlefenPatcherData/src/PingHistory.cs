@@ -26,8 +26,7 @@ namespace Zenlefen.Patcher.Data
             byte[] bytes = ipIn.GetAddressBytes();
             // .net gives most significant byte first, we need to assemble this in a little-endian style word
             Array.Reverse(bytes);
-            uint uba = BitConverter.ToUInt32(bytes, 0);
-            return uba;
+            return BitConverter.ToUInt32(bytes, 0);
         }
 
         public static int GetHigh3BytesForIP(IPAddress ip)
@@ -54,7 +53,7 @@ namespace Zenlefen.Patcher.Data
             byte[] high3Bytes = BitConverter.GetBytes((Int32)iShift);
             Array.Reverse(high3Bytes);
 
-            IPAddress adr = new IPAddress((long)BitConverter.ToInt32(high3Bytes, 0));
+            IPAddress adr = new IPAddress(BitConverter.ToInt32(high3Bytes, 0));
             
             this.IPAsString = adr.ToString();
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using Zenlefen.Patcher.Data;
 
 namespace Zenlefen.Patcher.Data
 {
@@ -174,8 +173,8 @@ namespace Zenlefen.Patcher.Data
                     return rv;
                 try
                 {
-                    var p1 = TwitterURL.Split('|');
-                    foreach (string s in p1)
+                    var entries = TwitterURL.Split('|');
+                    foreach (string s in entries)
                     {
                         try
                         {
@@ -236,8 +235,7 @@ namespace Zenlefen.Patcher.Data
             // Setting writes "value|" and discards any video URLs held after the "|".
             set
             {
-                System.Text.StringBuilder b;
-                b = new System.Text.StringBuilder();
+                System.Text.StringBuilder b = new System.Text.StringBuilder();
                 b.Append(value);
                 b.Append("|");
                 this.UserWindowURL = b.ToString();
@@ -252,8 +250,7 @@ namespace Zenlefen.Patcher.Data
         {
             get
             {
-                List<string> rv;
-                rv = new List<string>();
+                List<string> rv = new List<string>();
                 try
                 {
                     string[] parts = this.UserWindowURL.Split('|');
@@ -370,7 +367,7 @@ namespace Zenlefen.Patcher.Data
                 stop = Versions.Count;
                 step = 1;
             }
-            bool _isLive = ((type & VERSIONTYPE.LIVE) != 0);
+            bool isLive = ((type & VERSIONTYPE.LIVE) != 0);
             bool isNewInstall = ((type & VERSIONTYPE.NEW_INSTALL) != 0);
             bool isPatch = ((type & VERSIONTYPE.PATCH) != 0);
             bool isRunnable = ((type & VERSIONTYPE.RUNNABLE) != 0);
@@ -378,7 +375,7 @@ namespace Zenlefen.Patcher.Data
             bool isEffectiveNow = ((type & VERSIONTYPE.EFFECTIVE_NOW) != 0);
             // Set when NON_TEST_ENABLED is requested; it drops versions not enabled for all
             // clients (disabled or test clients only).
-            bool isTestEnabled = ((type & VERSIONTYPE.NON_TEST_ENABLED) != 0);
+            bool isNonTestEnabled = ((type & VERSIONTYPE.NON_TEST_ENABLED) != 0);
             for (int idx = start; idx != stop; idx += step)
             {
                 VersionInfo v = Versions[idx];
@@ -387,7 +384,7 @@ namespace Zenlefen.Patcher.Data
                     (v.VersionNumber == 1000247800000UL || v.VersionNumber == 1000247800001UL))
                     continue;
 
-                if (_isLive && !v.IsLive)
+                if (isLive && !v.IsLive)
                     continue;
                 if (isPatch && v.NewInstall)
                     continue;
@@ -408,7 +405,7 @@ namespace Zenlefen.Patcher.Data
                         continue; // showed up in query but it has an effective date that is in the future
                 if (isEffectiveNow && (v.IsObsolete)) // obsolete == pretends it is too new, but really it is too old. Same as effective date test.
                     continue;
-                if (isTestEnabled && v.EnableMode < VersionInfo.ENABLE_MODE.ALL_CLIENTS)
+                if (isNonTestEnabled && v.EnableMode < VersionInfo.ENABLE_MODE.ALL_CLIENTS)
                     continue;
                 return v;
             }

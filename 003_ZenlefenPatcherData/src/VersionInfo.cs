@@ -177,7 +177,7 @@ namespace Zenlefen.Patcher.Data
         
         public bool GetDispatchRequiresSteamToPatch()
         {
-            return (this.EnableMode == ENABLE_MODE.STEAM_MUST_PATCH ? true : false);
+            return this.EnableMode == ENABLE_MODE.STEAM_MUST_PATCH;
         }
 
         public void SetDispatchRequiresSteamToPatch(bool val)
@@ -287,8 +287,8 @@ namespace Zenlefen.Patcher.Data
 
                     try
                     {
-                        byte[] bigBoy = ZenlefenUtils.MD5FileHash(this.FullPathFilename);
-                        return ZenlefenUtils.CompareMD5s(bigBoy, this.MD5);
+                        byte[] fileHash = ZenlefenUtils.MD5FileHash(this.FullPathFilename);
+                        return ZenlefenUtils.CompareMD5s(fileHash, this.MD5);
                     }
                     catch
                     {
@@ -468,7 +468,7 @@ namespace Zenlefen.Patcher.Data
 
             List<string> toReturn = new List<string>();
 
-            DateTime hearbeat = DateTime.Now.AddSeconds(1);
+            DateTime heartbeat = DateTime.Now.AddSeconds(1);
             DateTime forceGarbageCollection = DateTime.Now.AddSeconds(30);
 
             // Total size is not known up front, so this is a 2-step process, reading info, then md5
@@ -507,10 +507,10 @@ namespace Zenlefen.Patcher.Data
                 if (fnIsAborting())
                     throw new OperationCanceledException();
 
-                if (DateTime.Now > hearbeat)
+                if (DateTime.Now > heartbeat)
                 {
                     System.Threading.Thread.Sleep(100);
-                    hearbeat = DateTime.Now.AddSeconds(1);
+                    heartbeat = DateTime.Now.AddSeconds(1);
                 }
 
                 if (DateTime.Now > forceGarbageCollection)
