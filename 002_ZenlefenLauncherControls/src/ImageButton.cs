@@ -207,10 +207,10 @@ namespace Zenlefen.Launcher.Controls
             {
                 if (GoodTransparency)
                 {
-                    CreateParams zc = base.CreateParams;
+                    CreateParams cp = base.CreateParams;
                     // 0x20 is WS_EX_TRANSPARENT, so windows beneath paint first.
-                    zc.ExStyle = zc.ExStyle | 0x20;
-                    return zc;
+                    cp.ExStyle = cp.ExStyle | 0x20;
+                    return cp;
                 }
                 else
                 {
@@ -264,8 +264,8 @@ namespace Zenlefen.Launcher.Controls
             if (string.IsNullOrEmpty(_Caption))
                 return;
 
-            Color cc = (IsMouseOverUs || IsMousePressed) ? HighlightColor : this.ForeColor;
-            Brush br2 = new SolidBrush(cc);
+            Color captionColor = (IsMouseOverUs || IsMousePressed) ? HighlightColor : this.ForeColor;
+            Brush captionBrush = new SolidBrush(captionColor);
             StringFormat sf = new StringFormat();
             sf.Alignment = StringAlignment.Center;
             sf.LineAlignment = StringAlignment.Center;
@@ -282,7 +282,7 @@ namespace Zenlefen.Launcher.Controls
                 while (true)
                 {
                     SizeF sz = pevent.Graphics.MeasureString(_Caption, this.Font);
-                    if ((sz.Width / (float)this.Width) < widthRatio || this.Font.Size <= 1.0f) break;
+                    if ((sz.Width / this.Width) < widthRatio || this.Font.Size <= 1.0f) break;
                     this.Font = new Font(this.Font.FontFamily, this.Font.Size - 1.0f, this.Font.Style);
                     if (shrunk != null)
                         shrunk.Dispose();
@@ -292,12 +292,12 @@ namespace Zenlefen.Launcher.Controls
 
             // The shadow rectangle sits 1 px down and right of the caption's; both are Width-4 by
             // Height-4.
-            Rectangle rr = new Rectangle(3 - 1, 3 - 1, this.Width - 4, this.Height - 4);
-            Rectangle rr2 = new Rectangle(3, 3, this.Width - 4, this.Height - 4);
+            Rectangle captionRect = new Rectangle(3 - 1, 3 - 1, this.Width - 4, this.Height - 4);
+            Rectangle shadowRect = new Rectangle(3, 3, this.Width - 4, this.Height - 4);
 
-            pevent.Graphics.DrawString(_Caption, this.Font, Brushes.Black, rr2, sf);
-            pevent.Graphics.DrawString(_Caption, this.Font, br2, rr, sf);
-            br2.Dispose();
+            pevent.Graphics.DrawString(_Caption, this.Font, Brushes.Black, shadowRect, sf);
+            pevent.Graphics.DrawString(_Caption, this.Font, captionBrush, captionRect, sf);
+            captionBrush.Dispose();
             sf.Dispose();
             pevent.Dispose();
         }

@@ -278,11 +278,11 @@ namespace Zenlefen.Launcher.Controls
             {
                 if (GoodTransparency)
                 {
-                    CreateParams zc = base.CreateParams;
+                    CreateParams cp = base.CreateParams;
                     // 0x20 is WS_EX_TRANSPARENT: windows beneath paint first, so this control
                     // draws its text over them.
-                    zc.ExStyle = zc.ExStyle | 0x20;
-                    return zc;
+                    cp.ExStyle = cp.ExStyle | 0x20;
+                    return cp;
                 }
                 else
                 {
