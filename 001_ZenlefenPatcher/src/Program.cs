@@ -419,8 +419,7 @@ namespace Zenlefen.Patcher
 		{
 			Log("Start service");
 
-			ServiceController service = null;
-			service = new ServiceController("HiPatchService");
+			ServiceController service = new ServiceController("HiPatchService");
 			try
 			{
 				service.Start();
@@ -433,10 +432,10 @@ namespace Zenlefen.Patcher
 				service.Close();
 				throw;
 			}
-			ServiceControllerStatus Status = service.Status;
-			Log("Service status = " + Status.ToString());
+			ServiceControllerStatus status = service.Status;
+			Log("Service status = " + status.ToString());
 			service.Close();
-			return (Status == ServiceControllerStatus.Running);
+			return (status == ServiceControllerStatus.Running);
 		}
 
 		private static bool StopService()
@@ -506,10 +505,9 @@ namespace Zenlefen.Patcher
 				// it, so nothing is reported.
 				int installSrc = Int32.Parse(ZenlefenConfigSettings.ReadSetting(appConfigFile, "InstallSource"));
 
-				PatcherServerAccess patchersrv;
 				var urllist = new List<string>();
 				urllist.Add(patcherURL);
-				patchersrv = new PatcherServerAccess(urllist, guid, Environment.MachineName, false, OSVersionInfo.FullString, null, null);
+				PatcherServerAccess patchersrv = new PatcherServerAccess(urllist, guid, Environment.MachineName, false, OSVersionInfo.FullString, null, null);
 				if (newInstall)
 				{
 					// report a new install, Add 5000 to distinquish from web installs that are 0-3 or 4000 
